@@ -30,7 +30,7 @@ namespace ImgurImageStorage
             var resManager = new DpiResourcesManager(LocalResources.ResourceManager);
             Logo = resManager.GetImage(nameof(LocalResources.ImgurIcon));
 
-            _tokenClient = new TokenClient("YOUR_IMGUR_CLIENT_ID", "YOUR_IMGUR_CLIENT_SECRET", "https://api.imgur.com/oauth2/authorize", "https://api.imgur.com/oauth2/token");
+            _tokenClient = new TokenClient("YOUR_IMGUR_CLIENT_ID", "YOUR_IMGUR_CLIENT_SECRET", $"{ImgurClient.ApiUrl}oauth2/authorize", $"{ImgurClient.ApiUrl}oauth2/token");
             _tokenClient.TokensUpdated += OnUpdateTokens;
         }
 
@@ -82,11 +82,17 @@ namespace ImgurImageStorage
             var listener = new OAuthListener("/", LISTENING_PORT);
             listener.Start();
 
-            Sys.OpenInBrowser(_tokenClient.GetAuthorizationUrl(listener.RedirectUrl, state));
+            string code;
+            try
+            {
+                Sys.OpenInBrowser(_tokenClient.GetAuthorizationUrl(listener.RedirectUrl, state));
 
-            var code = await listener.WaitCodeResponse(state);
-            // The listener is stopped only after a code arrives; if waiting throws, it stays open.
-            listener.Stop();
+                code = await listener.WaitCodeResponse(state);
+            }
+            finally
+            {
+                listener.Stop();
+            }
 
             await _tokenClient.GetAccessTokensAsync(code, listener.RedirectUrl);
 

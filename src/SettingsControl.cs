@@ -1,0 +1,57 @@
+using System;
+using System.Windows.Forms;
+using CloudShot.Core.Interfaces;
+using CloudShot.Core.Utils;
+
+namespace ImgurImageStorage
+{
+    public partial class SettingsControl : UserControl, ISettingsControl
+    {
+        private readonly ImgurStorage _storage;
+
+        public Control Control => this;
+
+        public SettingsControl(ImgurStorage storage)
+        {
+            _storage = storage;
+            InitializeComponent();
+            _directLinkCheckBox.Image = new DpiResourcesManager(LocalResources.ResourceManager).GetImage(nameof(LocalResources.paste));
+        }
+
+        public void LoadSettings()
+        {
+            var settings = _storage.GetSettings();
+            _anonymousRadioButton.Checked = settings.IsAnonymous;
+            _existingUserRadioButton.Checked = !settings.IsAnonymous;
+            _directLinkCheckBox.Checked = settings.IsDirectLink;
+            ShowUser(settings.UserName);
+        }
+
+        public void SaveSettings()
+        {
+            var settings = _storage.GetSettings();
+            settings.IsAnonymous = _anonymousRadioButton.Checked;
+            settings.IsDirectLink = _directLinkCheckBox.Checked;
+            _storage.SaveSettings(settings);
+        }
+
+        private void ShowUser(string userName)
+        {
+            _userNameLabel.Text = userName;
+            _authorizeButton.Visible = userName == null;
+            _signOutButton.Visible = userName != null;
+        }
+
+        private async void OnAuthorizeClick(object sender, EventArgs e)
+        {
+            await _storage.SignIn();
+            ShowUser(_storage.GetSettings().UserName);
+        }
+
+        private void OnSignOutClick(object sender, EventArgs e)
+        {
+            _storage.SignOut();
+            ShowUser(null);
+        }
+    }
+}
