@@ -9,8 +9,6 @@ namespace ImgurImageStorage
     {
         private readonly ImgurStorage _storage;
 
-        public Control Control => this;
-
         public SettingsControl(ImgurStorage storage)
         {
             _storage = storage;
@@ -38,20 +36,16 @@ namespace ImgurImageStorage
         private void ShowUser(string userName)
         {
             _userNameLabel.Text = userName;
-            _authorizeButton.Visible = userName == null;
-            _signOutButton.Visible = userName != null;
+            _authorizeButton.Text = userName == null ? LocalResources.Authorize : "Sign out";
         }
 
         private async void OnAuthorizeClick(object sender, EventArgs e)
         {
-            await _storage.SignIn();
+            if (_storage.GetSettings().UserName == null)
+                await _storage.SignIn();
+            else
+                _storage.SignOut();
             ShowUser(_storage.GetSettings().UserName);
-        }
-
-        private void OnSignOutClick(object sender, EventArgs e)
-        {
-            _storage.SignOut();
-            ShowUser(null);
         }
     }
 }

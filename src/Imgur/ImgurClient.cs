@@ -4,22 +4,17 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using CloudShot.Core.OAuth;
-using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace ImgurImageStorage.Imgur
 {
     public class ImgurClient : IDisposable
     {
-        private const string DEFAULT_API_URL = "https://api.imgur.com/";
-
         private readonly HttpClient _httpClient = new HttpClient { BaseAddress = new Uri(ApiUrl) };
         private readonly TokenClient _tokenClient;
         private readonly string _refreshToken;
 
-        /// <summary>
-        /// The service's address, set by IMGUR_API_URL so that runs and tests can point it at this machine.
-        /// </summary>
-        public static string ApiUrl => Environment.GetEnvironmentVariable("IMGUR_API_URL") ?? DEFAULT_API_URL;
+        public static string ApiUrl => Environment.GetEnvironmentVariable("IMGUR_API_URL") ?? "https://api.imgur.com/";
 
         public ImgurClient(string clientId)
         {
@@ -35,15 +30,8 @@ namespace ImgurImageStorage.Imgur
 
         public Task<ImageModel> UploadImageAsync(byte[] data, string name)
         {
-            return SendAsync<ImageModel>(() => new HttpRequestMessage(HttpMethod.Post, "3/image")
-            {
-                Content = new MultipartFormDataContent
-                {
-                    { new ByteArrayContent(data), "image", name },
-                    { new StringContent("file"), "type" },
-                    { new StringContent(name), "name" }
-                }
-            });
+            var form = new MultipartFormDataContent { { new ByteArrayContent(data), "image", name }, { new StringContent("file"), "type" }, { new StringContent(name), "name" } };
+            return SendAsync<ImageModel>(() => new HttpRequestMessage(HttpMethod.Post, "3/image") { Content = form });
         }
 
         public Task<AccountModel> GetAccountInfoAsync()
@@ -57,7 +45,7 @@ namespace ImgurImageStorage.Imgur
             if (_tokenClient != null && (response.StatusCode == HttpStatusCode.Unauthorized || response.StatusCode == HttpStatusCode.Forbidden))
             {
                 var tokens = await _tokenClient.RefreshTokensAsync(_refreshToken);
-                if (!string.IsNullOrEmpty(tokens.AccessToken))
+                if (tokens.AccessToken != null)
                 {
                     _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", tokens.AccessToken);
                     response.Dispose();
@@ -68,7 +56,7 @@ namespace ImgurImageStorage.Imgur
             using (response)
             {
                 response.EnsureSuccessStatusCode();
-                return JsonConvert.DeserializeObject<DataResponse<T>>(await response.Content.ReadAsStringAsync()).Data;
+                return JObject.Parse(await response.Content.ReadAsStringAsync())["data"].ToObject<T>();
             }
         }
 
@@ -76,5 +64,16 @@ namespace ImgurImageStorage.Imgur
         {
             _httpClient.Dispose();
         }
+    }
+
+    public class ImageModel
+    {
+        public string Id { get; set; }
+        public string Link { get; set; }
+    }
+
+    public class AccountModel
+    {
+        public string Url { get; set; }
     }
 }
