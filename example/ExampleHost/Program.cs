@@ -17,7 +17,7 @@ namespace ExampleHost
                 var settingsControl = storage.CreateSettingsControl();
                 settingsControl.LoadSettings();
                 var form = new Form { Text = storage.Name, AutoSize = true };
-                form.Controls.Add(new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Controls = { new PictureBox { Image = storage.Logo }, new Label { Text = storage.Description, AutoSize = true }, (Control)settingsControl, new Button { Text = "OK", DialogResult = DialogResult.OK } } });
+                form.Controls.Add(new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, Dock = DockStyle.Fill, AutoSize = true, Controls = { new PictureBox { Image = storage.Logo }, new Label { Text = storage.Description, AutoSize = true }, (Control)settingsControl, new Button { Text = "OK", DialogResult = DialogResult.OK } } });
                 if (form.ShowDialog() == DialogResult.OK)
                     settingsControl.SaveSettings();
                 return;

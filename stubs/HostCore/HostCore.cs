@@ -120,7 +120,7 @@ namespace CloudShot.Core.Utils
     {
         public static void OpenInBrowser(string url)
         {
-            Process.Start(new ProcessStartInfo("xdg-open", url) { UseShellExecute = false });
+            Process.Start("xdg-open", url);
         }
     }
 }
