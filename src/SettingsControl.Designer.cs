@@ -4,6 +4,8 @@ namespace ImgurImageStorage
 {
     partial class SettingsControl
     {
+        private const string SIGN_OUT = "Sign out";
+
         internal RadioButton _anonymousRadioButton = new RadioButton { Text = "Anonymously", AutoSize = true };
         internal RadioButton _existingUserRadioButton = new RadioButton { Text = LocalResources.AsExistingUser, AutoSize = true };
         internal CheckBox _directLinkCheckBox = new CheckBox { Text = "Copy the direct link to the image", TextImageRelation = TextImageRelation.ImageBeforeText, AutoSize = true };
@@ -13,8 +15,7 @@ namespace ImgurImageStorage
         private void InitializeComponent()
         {
             _authorizeButton.Click += OnAuthorizeClick;
-            var asLabel = new Label { Text = LocalResources.As, AutoSize = true };
-            Controls.Add(new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, AutoSize = true, Controls = { asLabel, _anonymousRadioButton, _existingUserRadioButton, _directLinkCheckBox, _authorizeButton, _userNameLabel } });
+            Controls.Add(new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, AutoSize = true, Controls = { new Label { Text = LocalResources.As, AutoSize = true }, _anonymousRadioButton, _existingUserRadioButton, _directLinkCheckBox, _authorizeButton, _userNameLabel } });
             AutoSize = true;
         }
     }

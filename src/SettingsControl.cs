@@ -36,7 +36,7 @@ namespace ImgurImageStorage
         private void ShowUser(string userName)
         {
             _userNameLabel.Text = userName;
-            _authorizeButton.Text = userName == null ? LocalResources.Authorize : "Sign out";
+            _authorizeButton.Text = userName == null ? LocalResources.Authorize : SIGN_OUT;
         }
 
         private async void OnAuthorizeClick(object sender, EventArgs e)
