@@ -30,8 +30,10 @@ namespace ImgurImageStorage.Imgur
 
         public Task<ImageModel> UploadImageAsync(byte[] data, string name)
         {
-            var form = new MultipartFormDataContent { { new ByteArrayContent(data), "image", name }, { new StringContent("file"), "type" }, { new StringContent(name), "name" } };
-            return SendAsync<ImageModel>(() => new HttpRequestMessage(HttpMethod.Post, "3/image") { Content = form });
+            return SendAsync<ImageModel>(() => new HttpRequestMessage(HttpMethod.Post, "3/image")
+            {
+                Content = new MultipartFormDataContent { { new ByteArrayContent(data), "image", name }, { new StringContent("file"), "type" }, { new StringContent(name), "name" } }
+            });
         }
 
         public Task<AccountModel> GetAccountInfoAsync()
