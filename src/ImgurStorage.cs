@@ -40,7 +40,7 @@ namespace ImgurImageStorage
             {
                 // Returns false only when the user declines the authorization prompt; anonymous
                 // mode always passes.
-                if(await ValidateAuthorization() != true)
+                if (!await ValidateAuthorization())
                     return new StorageSaveResult(SavingResultCode.Cancelled, LocalResources.UploadingCancelledByUser);
                 
                 var settings = GetSettings();
