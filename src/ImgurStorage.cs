@@ -27,8 +27,7 @@ namespace ImgurImageStorage
 
         public ImgurStorage() : base(LocalResources.ImgurStorage_Name, LocalResources.ImgurStorage_Description)
         {
-            var resManager = new DpiResourcesManager(LocalResources.ResourceManager);
-            Logo = resManager.GetImage(nameof(LocalResources.ImgurIcon));
+            Logo = new DpiResourcesManager(LocalResources.ResourceManager).GetImage(nameof(LocalResources.ImgurIcon));
 
             _tokenClient = new TokenClient("YOUR_IMGUR_CLIENT_ID", "YOUR_IMGUR_CLIENT_SECRET", $"{ImgurClient.ApiUrl}oauth2/authorize", $"{ImgurClient.ApiUrl}oauth2/token");
             _tokenClient.TokensUpdated += OnUpdateTokens;
